@@ -9,6 +9,7 @@ namespace DupeAway.Main_Controls
     using System.Windows.Input;
     using DupeAway.Properties;
     using DupeAway.Common;
+    using DupeAway.Back_End;
 
     /// <summary>
     /// Interaction logic for DAPreferenceControl.xaml
@@ -314,7 +315,7 @@ namespace DupeAway.Main_Controls
             }
 
             DATrackPreferences dataString = e.Data.GetData(typeof(DATrackPreferences)) as DATrackPreferences;
-            ((listViewPrefrence.ItemsSource as ObservableCollection<DATrackPreferences>).Remove(dataString));
+            (listViewPrefrence.ItemsSource as ObservableCollection<DATrackPreferences>).Remove(dataString);
 
         }
 

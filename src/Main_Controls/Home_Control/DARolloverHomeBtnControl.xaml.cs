@@ -344,6 +344,8 @@ namespace DupeAway.Main_Controls.Home_Control
                     res = DAMainWindow.SharedInstance.UC_PlaylistDupes;
                     break;
             }
+            if (res != null)
+                ((DAMainControlInterface)res).LoadContent();
             return res;
         }
     }

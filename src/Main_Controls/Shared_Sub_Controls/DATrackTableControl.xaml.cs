@@ -8,17 +8,12 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.IO;
 using DupeAway.Common;
-using DupeAway.Main_Controls.Busy_Controls;
 using DupeAway.Main_Controls.Home_Control;
 using System.Windows.Media.Animation;
 using DupeAway.Back_End;
 using System.Threading;
-using DupeAway.Resources;
-using MicroLibrary;
 using DupeAway.Main_Controls.Player_Control;
-using DupeAway.Main_Controls.No_Access_Control;
 using System.Windows.Threading;
-using DupeAway.Windows.Exit_Dialog_Control;
 
 namespace DupeAway.Main_Controls.Shared_Sub_Controls
 {
