@@ -191,8 +191,9 @@ namespace DupeAway.Common
             }
             var itunesPlaylistTracks = targetPlaylist.Tracks;
 
-            // Tracks are matched by database ID within the named playlist only.
-            var tracksToDelete = from track in itunesPlaylistTracks.OfType<IITTrack>() where track.TrackDatabaseID == ti.trackID select track;
+            // Tracks are matched by database ID within the named playlist only. Entries of one
+            // track are alike, so one marked entry removes one of them.
+            var tracksToDelete = (from track in itunesPlaylistTracks.OfType<IITTrack>() where track.TrackDatabaseID == ti.trackID select track).Take(1);
 
             foreach (var tract in tracksToDelete)
             {
