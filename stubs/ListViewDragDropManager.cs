@@ -112,12 +112,13 @@ namespace DupeAway.Common
                 && Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
                 return;
 
-            _draggedRow = _rowUnderDragStart;
+            T dataItem = _listView.ItemContainerGenerator.ItemFromContainer(_rowUnderDragStart) as T;
+            _draggedRow = dataItem == null ? null : _rowUnderDragStart;
             _rowUnderDragStart = null;
-            _draggedRowIndex = _listView.ItemContainerGenerator.IndexFromContainer(_draggedRow);
-            T dataItem = _listView.ItemContainerGenerator.ItemFromContainer(_draggedRow) as T;
-            if (dataItem == null)
+            if (_draggedRow == null)
                 return;
+
+            _draggedRowIndex = _listView.ItemContainerGenerator.IndexFromContainer(_draggedRow);
 
             double rowOpacity = _draggedRow.Opacity;
             if (ShowDragAdorner)
