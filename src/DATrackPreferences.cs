@@ -83,71 +83,72 @@ namespace DupeAway
                 return t1;
            
             // Criteria are visited in ranked order and the first one that selects a track ends the
-            // loop. A criterion that does not select falls through to the next one.
+            // loop. A ranked criterion selects as soon as the two tracks differ on it, picking the one
+            // with the larger value; on equal values it falls through to the next one.
             foreach (DATrackPreferences p in DATrackPreferences.Preference)
             {
                 switch (p.Name)
                 { 
                     case DATrackPreferences.ReferenceCountInPlaylists:
-                        if (t1.playlistReferenceCount < t2.playlistReferenceCount)
+                        if (t1.playlistReferenceCount != t2.playlistReferenceCount)
                         {
-                            ret = t1;
+                            ret = t1.playlistReferenceCount > t2.playlistReferenceCount ? t1 : t2;
                             return ret;
                         }
                         break;
 
                     case DATrackPreferences.BestQuality:
-                        if (t1.Size < t2.Size)
+                        if (t1.Size != t2.Size)
                         {
-                            ret = t1;
+                            ret = t1.Size > t2.Size ? t1 : t2;
                             return ret;
                         }
                         break;
 
                     case DATrackPreferences.MostRecentlyAdded:
-                        if (t1.DateAdded < t2.DateAdded)
+                        if (t1.DateAdded != t2.DateAdded)
                         {
-                            ret = t1;
+                            ret = t1.DateAdded > t2.DateAdded ? t1 : t2;
                             return ret;
                         }
                         break;
 
                     case DATrackPreferences.MostRecentlyPlayed:
-                        if (t1.PlayedDate < t2.PlayedDate)
+                        if (t1.PlayedDate != t2.PlayedDate)
                         {
-                            ret = t1;
+                            ret = t1.PlayedDate > t2.PlayedDate ? t1 : t2;
                             return ret;
                         }
                         break;
 
                     case DATrackPreferences.HighestPlayCount:
-                        if (t1.PlayedCount < t2.PlayedCount)
+                        if (t1.PlayedCount != t2.PlayedCount)
                         {
-                            ret = t1;
+                            ret = t1.PlayedCount > t2.PlayedCount ? t1 : t2;
                             return ret;
                         }
                         break;
                     
                     case DATrackPreferences.HighestStarRating:
-                        if (t1.Rating < t2.Rating)
+                        if (t1.Rating != t2.Rating)
                         {
-                            ret = t1;
+                            ret = t1.Rating > t2.Rating ? t1 : t2;
                             return ret;
                         }
                         break;
 
                     case DATrackPreferences.LongestDuration:
-                        if (t1.Duration < t2.Duration)
+                        if (t1.Duration != t2.Duration)
                         {
-                            ret = t1;
+                            ret = t1.Duration > t2.Duration ? t1 : t2;
                             return ret;
                         }
                         break;
 
                     case DATrackPreferences.LargestFileSize:
-                        if (t1.Size < t2.Size)
+                        if (t1.Size != t2.Size)
                         {
-                            ret = t1;
+                            ret = t1.Size > t2.Size ? t1 : t2;
                             return ret;
                         }
                         break;
