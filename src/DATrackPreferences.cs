@@ -78,9 +78,12 @@ namespace DupeAway
         {
             DATrackItem ret = t2;
             
-            // This check runs before the user's ranking, so no criterion can override it.
+            // These checks run before the user's ranking, so no criterion can keep a copy whose
+            // file is missing over one whose file exists.
             if (t2.IsMissingTrackFile)
                 return t1;
+            if (t1.IsMissingTrackFile)
+                return t2;
            
             // Criteria are visited in ranked order and the first one that selects a track ends the
             // loop. A ranked criterion selects as soon as the two tracks differ on it, picking the one

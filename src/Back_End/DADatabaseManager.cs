@@ -362,10 +362,14 @@ namespace DupeAway.Back_End
                     && t1.DuplicateKeyString == t2.DuplicateKeyString
                    && DATrackItem.IsDuplicateTrack(t1, t2))
                 {
-                    // Once a key has a group, only t2 is appended.
+                    // Once a key has a group, t2 is appended, and t1 too when the pair before it
+                    // did not match.
                     if(dupeTrackGroups.ContainsKey(t1.DuplicateKeyString))
                     {
+                        t1.HasPlaylistDupe = true;
                         t2.HasPlaylistDupe = true;
+                        if(dupeTrackGroups[t1.DuplicateKeyString].Contains(t1) == false)
+                            dupeTrackGroups[t1.DuplicateKeyString].Add(t1);
                         dupeTrackGroups[t1.DuplicateKeyString].Add(t2);
                     }
                     else
@@ -398,8 +402,8 @@ namespace DupeAway.Back_End
         {
             var res = new List<DATrackItem>();
             var path = DADatabaseManager.GetAbandonedTracksPath();
-            // With no known folder there is no scan, and the list is empty.
-            if(string.IsNullOrEmpty(path) == false)
+            // With no known or existing folder there is no scan, and the list is empty.
+            if(Directory.Exists(path))
             {
                 var dirinfo = new DirectoryInfo(path); 
                 var itemsInPath = new[]{"*.mp3", "*.m4p"}
@@ -419,8 +423,9 @@ namespace DupeAway.Back_End
         }
         
         /// <summary>
-        /// Built once; later calls keep the existing list. Master, built-in, smart and folder
-        /// playlists are skipped, so only user-made playlists are checked for duplicates.
+        /// Built once; later calls keep the existing list until ReloadAlltracks clears it. Master,
+        /// built-in, smart and folder playlists are skipped, so only user-made playlists are
+        /// checked for duplicates.
         /// </summary>
         private static void LoadUserPlaylistsAndDupes()
         {
@@ -604,12 +609,14 @@ namespace DupeAway.Back_End
         }
         
         /// <summary>
-        /// Only the track cache is cleared here. The new manager replaces SharedInstance and
-        /// restarts analysis.
+        /// The track, abandoned-file and playlist caches are cleared here, so the analysis reads
+        /// them anew. The new manager replaces SharedInstance and restarts analysis.
         /// </summary>
         public static void ReloadAlltracks()
         {
             _allFileTracks = null;
+            _abandonedTracks = null;
+            _userPlaylists = null;
             DAHomeControl ctrl_home = new DAHomeControl();
             var database = new DADatabaseManager(ctrl_home);
             database.StartAnalyzing();

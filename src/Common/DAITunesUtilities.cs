@@ -29,9 +29,9 @@ namespace DupeAway.Common
 
         public static string GetITunesMusicLibraryXMLPath()
         {
-            // The cached path is reused only while its file still exists. An empty cache from a
-            // failed search makes every call search again.
-            if (!string.IsNullOrEmpty(_iTunesLibraryXmlPath) && File.Exists(_iTunesLibraryXmlPath))
+            // The cached path is reused only while its file still exists and the saved setting
+            // still names it. An empty cache from a failed search makes every call search again.
+            if (!string.IsNullOrEmpty(_iTunesLibraryXmlPath) && File.Exists(_iTunesLibraryXmlPath) && _iTunesLibraryXmlPath == Settings.Default.itunesXMLFilePath)
             { return _iTunesLibraryXmlPath; }
             string externalMusicLibraryPath = DupeAway.Properties.Settings.Default.itunesXMLFilePath;
             // The search order is the saved setting, the user's music folder, the shared music
@@ -97,9 +97,9 @@ namespace DupeAway.Common
         private static bool InitializeiTunesInterfaceIfNeeded()
         {
             bool firstTimeOpening = false;
-            // Creation is retried until it succeeds, and each failure is only written to the
-            // console.
-            while (_iTunesApplication == null)
+            // Creation is tried once per call. A failure is written to the console and leaves the
+            // object null, so the caller's own error handling runs.
+            if (_iTunesApplication == null)
             {
                 try
                 {
@@ -187,7 +187,7 @@ namespace DupeAway.Common
             var targetPlaylist = GetIITPlaylistWithName(playlistName);
             if (targetPlaylist == null)
             {
-                return;
+                throw new InvalidOperationException("No playlist named " + playlistName + " was found.");
             }
             var itunesPlaylistTracks = targetPlaylist.Tracks;
 

@@ -58,12 +58,12 @@ namespace DupeAway.Main_Controls
         public void LoadTracksForPlaylist(DAPlaylistItem pi)
         {
             // A null selection, such as a cleared one, leaves the track table on the tracks it
-            // last showed.
+            // last showed, and the delete button counts none of them.
             if (pi != null)
             {
                 this.trackTableControl.dg_trackDataGrid.ItemsSource = pi.TrackItemList;
-                this.trackTableControl.UpdateDeleteImportButtonText();
             }
+            this.trackTableControl.UpdateDeleteImportButtonText();
         }
 
         public void LoadContent()

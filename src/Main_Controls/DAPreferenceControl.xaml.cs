@@ -46,8 +46,8 @@ namespace DupeAway.Main_Controls
         {
             get
             {
-                // Built once from the saved settings and never reset here. If all three flags are
-                // off, it stays empty and the build repeats on every read.
+                // Built from the saved settings and built again after SaveSettings clears it. If
+                // all three flags are off, it stays empty and the build repeats on every read.
                 if (string.IsNullOrEmpty(_DupeKayTemplateString))
                 {
                     AppendComponentToTemplateString("%title", ref _DupeKayTemplateString, Settings.Default.PrefTitle);
@@ -190,6 +190,7 @@ namespace DupeAway.Main_Controls
             Settings.Default.PrefTitle = chkTitle.IsChecked.Value;
             Settings.Default.PrefArtist = chkArtist.IsChecked.Value;
             Settings.Default.PrefAlbum = chkAlbum.IsChecked.Value;
+            _DupeKayTemplateString = string.Empty;
             Settings.Default.PrefExtension = chkFileExt.IsChecked.Value;
             Settings.Default.ChkFileSize = chkFileSize.IsChecked.Value;
             Settings.Default.prefFilterExactSize = rbexacfz.IsChecked.Value;

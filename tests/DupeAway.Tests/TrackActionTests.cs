@@ -124,6 +124,12 @@ namespace DupeAway.Tests
 
             file.ActionStatus = DATrackItem.DA_ActionStatus.unchanged;
             Assert.False(file.ExecuteAction());
+
+            var entry = LibraryTrack(11, _player.PlaylistSongPath);
+            entry.PlaylistTitle = "No Such Playlist";
+            entry.ActionStatus = DATrackItem.DA_ActionStatus.willDelete;
+            Assert.False(entry.ExecuteAction());
+            Assert.Equal(DATrackItem.DA_ActionStatus.willDelete, entry.ActionStatus);
         }
     }
 }

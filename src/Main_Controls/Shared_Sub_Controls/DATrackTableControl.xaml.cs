@@ -129,7 +129,8 @@ namespace DupeAway.Main_Controls.Shared_Sub_Controls
                     deleteTrackCount = DADatabaseManager.DupeTrackGroups.Sum((kvp) => kvp.Value.Where((dt) => dt.WillDelete).Count());
                     break;
                 case DARolloverHomeBtnControl.DARolloverBtnType.PlaylistDupes:
-                    // With no playlist selected, deleteTrackCount keeps its previous value.
+                    // With no playlist selected, nothing counts as marked.
+                    deleteTrackCount = 0;
                     if (DAMainWindow.SharedInstance.UC_PlaylistDupes.dg_playlistsGrid.SelectedItem != null)
                     {
                         DAPlaylistItem playlist = DAMainWindow.SharedInstance.UC_PlaylistDupes.dg_playlistsGrid.SelectedItem as DAPlaylistItem;
@@ -234,20 +235,20 @@ namespace DupeAway.Main_Controls.Shared_Sub_Controls
                 case DARolloverHomeBtnControl.DARolloverBtnType.AbandonedTracks:
                     // A null part formats as empty. With 2 deletes and 0 imports this gives
                     // "deleting 2 files".
-                    String deleteMsg = deleteTrackCount > 0 ? String.Format("deleting {0} file{1}", deleteTrackCount, deleteTrackCount != 1 ? "s" : "") : null;
-                    String importMsg = importTrackCount > 0 ? String.Format("importing {0} file{1} to iTunes", importTrackCount, importTrackCount != 1 ? "s" : "") : null;
-                    String middleMsg = (deleteTrackCount > 0 && importTrackCount > 0) ? " and " : "";
+                    String deleteMsg = totalDeletedCount > 0 ? String.Format("deleting {0} file{1}", totalDeletedCount, totalDeletedCount != 1 ? "s" : "") : null;
+                    String importMsg = totalImportedCount > 0 ? String.Format("importing {0} file{1} to iTunes", totalImportedCount, totalImportedCount != 1 ? "s" : "") : null;
+                    String middleMsg = (totalDeletedCount > 0 && totalImportedCount > 0) ? " and " : "";
                     finishedMessage = String.Format("Dupe Away successfully finished {0}{1}{2}!", deleteMsg, middleMsg, importMsg);
                     break;
 
                 case DARolloverHomeBtnControl.DARolloverBtnType.DupeTracks:
-                    finishedMessage = String.Format("Dupe Away successfully finished deleting {0} dupe{1}.", deleteTrackCount, (deleteTrackCount != 1 ? "s" : ""));
+                    finishedMessage = String.Format("Dupe Away successfully finished deleting {0} dupe{1}.", totalDeletedCount, (totalDeletedCount != 1 ? "s" : ""));
                     break;
                 case DARolloverHomeBtnControl.DARolloverBtnType.MissingFiles:
-                    finishedMessage = String.Format("Dupe Away successfully finished removing {0} track{1}.", deleteTrackCount, (deleteTrackCount != 1 ? "s" : ""));
+                    finishedMessage = String.Format("Dupe Away successfully finished removing {0} track{1}.", totalDeletedCount, (totalDeletedCount != 1 ? "s" : ""));
                     break;
                 case DARolloverHomeBtnControl.DARolloverBtnType.PlaylistDupes:
-                    finishedMessage = String.Format("Dupe Away successfully finished removing {0} track reference{1}.", deleteTrackCount, (deleteTrackCount != 1 ? "s" : ""));
+                    finishedMessage = String.Format("Dupe Away successfully finished removing {0} track reference{1}.", totalDeletedCount, (totalDeletedCount != 1 ? "s" : ""));
                     break;
             }
 
