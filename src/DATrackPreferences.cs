@@ -18,7 +18,7 @@ namespace DupeAway
         public string Name { get; set; }
         
         /// <summary>
-        /// Name holds one of these values. The switch in getPrefrenceForDeleteTrack matches on
+        /// Name holds one of these values. The switch in getPreferenceForDeleteTrack matches on
         /// them, so a Name outside this set matches no case and is skipped.
         /// </summary>
         public const string BestQuality             = "Best Quality";
@@ -74,7 +74,7 @@ namespace DupeAway
         /// Returns whichever of t1 and t2 is selected by the first criterion, in user order, that
         /// decides. If no criterion decides, t2 is returned.
         /// </summary>
-        public static DATrackItem getPrefrenceForDeleteTrack(DATrackItem t1, DATrackItem t2)
+        public static DATrackItem getPreferenceForDeleteTrack(DATrackItem t1, DATrackItem t2)
         {
             DATrackItem ret = t2;
             

@@ -79,7 +79,7 @@ namespace DupeAway.Back_End
             {
                 if (_abandonedTracks == null)
                 {
-                    _abandonedTracks =  GetAboandonedTracksList();
+                    _abandonedTracks =  GetAbandonedTracksList();
                 }
                 
                 return _abandonedTracks;
@@ -309,7 +309,7 @@ namespace DupeAway.Back_End
                 }
                 else
                 {
-                    DATrackItem preferedTrack = DATrackPreferences.getPrefrenceForDeleteTrack(currentKeepItem, t1);
+                    DATrackItem preferedTrack = DATrackPreferences.getPreferenceForDeleteTrack(currentKeepItem, t1);
                     // trackToDelete holds whichever track the preference returned, and that track
                     // becomes or stays the keeper.
                     DATrackItem trackToDelete = preferedTrack == currentKeepItem ? currentKeepItem : t1;
@@ -398,7 +398,7 @@ namespace DupeAway.Back_End
         /// points at it. Each file is checked against every track, so the cost grows as files ×
         /// tracks.
         /// </summary>
-        public static List<DATrackItem> GetAboandonedTracksList()
+        public static List<DATrackItem> GetAbandonedTracksList()
         {
             var res = new List<DATrackItem>();
             var path = DADatabaseManager.GetAbandonedTracksPath();
@@ -590,7 +590,7 @@ namespace DupeAway.Back_End
                     AbandonedTracks.Where(kvp => kvp.ActionStatus == DATrackItem.DA_ActionStatus.willDelete)
                                     .ToList()
                                     .ForEach(DeleteTrack =>
-                                        DeleteTrack.DleleteAbandonedTrackFromLocation()
+                                        DeleteTrack.DeleteAbandonedTrackFromLocation()
                                     );
                                     
                     AbandonedTracks.Where(kvp => kvp.ActionStatus == DATrackItem.DA_ActionStatus.willImport)

@@ -148,7 +148,7 @@ namespace DupeAway.Common
         {
             get
             {
-                return DAPreferenceControl.DupeKayTemplateString
+                return DAPreferenceControl.DupeKeyTemplateString
                     .Replace("%title", Name)
                     .Replace("%artist", Artist)
                     .Replace("%album", Album);
@@ -198,7 +198,7 @@ namespace DupeAway.Common
                     case DA_ActionStatus.willDelete:
                         if (_isAbandonedFile)
                         {
-                            DleleteAbandonedTrackFromLocation();
+                            DeleteAbandonedTrackFromLocation();
                         }
                         else if (PlaylistTitle != null)
                         {
@@ -227,7 +227,7 @@ namespace DupeAway.Common
             return true;
         }
 
-        public void DleleteAbandonedTrackFromLocation()
+        public void DeleteAbandonedTrackFromLocation()
         {
             // File.Delete passes over a missing file; a file already gone was not deleted here.
             if (!File.Exists(Location))

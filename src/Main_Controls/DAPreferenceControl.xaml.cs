@@ -18,9 +18,9 @@ namespace DupeAway.Main_Controls
     {
         public enum DAICloudVsLocalPref { KeepRemote, KeepLocal, KeepBoth };
         /// <summary>
-        /// Cache for DupeKayTemplateString. An empty value means it has not been built yet.
+        /// Cache for DupeKeyTemplateString. An empty value means it has not been built yet.
         /// </summary>
-        private static string _DupeKayTemplateString = string.Empty;
+        private static string _DupeKeyTemplateString = string.Empty;
 
         ListViewDragDropManager<DATrackPreferences> dragMgr;
         DAPreferenceControl _sharedInstance;
@@ -42,19 +42,19 @@ namespace DupeAway.Main_Controls
             return "Preferences";
         }
 
-        public static string DupeKayTemplateString
+        public static string DupeKeyTemplateString
         {
             get
             {
                 // Built from the saved settings and built again after SaveSettings clears it. If
                 // all three flags are off, it stays empty and the build repeats on every read.
-                if (string.IsNullOrEmpty(_DupeKayTemplateString))
+                if (string.IsNullOrEmpty(_DupeKeyTemplateString))
                 {
-                    AppendComponentToTemplateString("%title", ref _DupeKayTemplateString, Settings.Default.PrefTitle);
-                    AppendComponentToTemplateString("%artist", ref _DupeKayTemplateString, Settings.Default.PrefArtist);
-                    AppendComponentToTemplateString("%album", ref _DupeKayTemplateString, Settings.Default.PrefAlbum);
+                    AppendComponentToTemplateString("%title", ref _DupeKeyTemplateString, Settings.Default.PrefTitle);
+                    AppendComponentToTemplateString("%artist", ref _DupeKeyTemplateString, Settings.Default.PrefArtist);
+                    AppendComponentToTemplateString("%album", ref _DupeKeyTemplateString, Settings.Default.PrefAlbum);
                 }
-                return _DupeKayTemplateString;
+                return _DupeKeyTemplateString;
             }
         }
 
@@ -134,16 +134,16 @@ namespace DupeAway.Main_Controls
         {
             // The list is bound to the shared Preference collection, so drag reordering changes it
             // in place and SaveSettings reads that order back.
-            this.listViewPrefrence.ItemsSource = DATrackPreferences.Preference;
-            dragMgr = new ListViewDragDropManager<DATrackPreferences>(listViewPrefrence);
+            this.listViewPreference.ItemsSource = DATrackPreferences.Preference;
+            dragMgr = new ListViewDragDropManager<DATrackPreferences>(listViewPreference);
 
-            listViewPrefrence.DragEnter += OnListViewDragEnter;
-            listViewPrefrence.Drop += OnListViewDrop;
+            listViewPreference.DragEnter += OnListViewDragEnter;
+            listViewPreference.Drop += OnListViewDrop;
 
-            dragMgr.ListView = this.listViewPrefrence;
+            dragMgr.ListView = this.listViewPreference;
             dragMgr.ShowDragAdorner = true;
             dragMgr.DragAdornerOpacity = 0.7;
-            listViewPrefrence.ItemContainerStyle = null;
+            listViewPreference.ItemContainerStyle = null;
             dragMgr.ProcessDrop += dragMgr_ProcessDrop;
         }
         #endregion Display
@@ -190,7 +190,7 @@ namespace DupeAway.Main_Controls
             Settings.Default.PrefTitle = chkTitle.IsChecked.Value;
             Settings.Default.PrefArtist = chkArtist.IsChecked.Value;
             Settings.Default.PrefAlbum = chkAlbum.IsChecked.Value;
-            _DupeKayTemplateString = string.Empty;
+            _DupeKeyTemplateString = string.Empty;
             Settings.Default.PrefExtension = chkFileExt.IsChecked.Value;
             Settings.Default.ChkFileSize = chkFileSize.IsChecked.Value;
             Settings.Default.prefFilterExactSize = rbexacfz.IsChecked.Value;
@@ -201,7 +201,7 @@ namespace DupeAway.Main_Controls
             }
             // This cast requires ItemsSource to still be an
             // ObservableCollection<DATrackPreferences>.
-            ObservableCollection<DATrackPreferences> Pr = (ObservableCollection<DATrackPreferences>)this.listViewPrefrence.ItemsSource;
+            ObservableCollection<DATrackPreferences> Pr = (ObservableCollection<DATrackPreferences>)this.listViewPreference.ItemsSource;
             int i = 0;
             // Each rule's position in the list is saved as its priority index.
             foreach (DATrackPreferences dp in Pr)
@@ -316,7 +316,7 @@ namespace DupeAway.Main_Controls
             }
 
             DATrackPreferences dataString = e.Data.GetData(typeof(DATrackPreferences)) as DATrackPreferences;
-            (listViewPrefrence.ItemsSource as ObservableCollection<DATrackPreferences>).Remove(dataString);
+            (listViewPreference.ItemsSource as ObservableCollection<DATrackPreferences>).Remove(dataString);
 
         }
 

@@ -171,7 +171,7 @@ namespace DupeAway.Main_Controls.Home_Control
                         // Each group lists every copy, and one copy per group is not a dupe. For
                         // example, groups of 3 and 2 tracks give 5 - 2 = 3 dupes.
                         case DARolloverBtnType.DupeTracks:
-                            // Need to substract the group count to get the accurate number of dupes!
+                            // Need to subtract the group count to get the accurate number of dupes!
                             res = DADatabaseManager.DupeTrackGroups.Sum((kvp) => kvp.Value.Count) - DADatabaseManager.DupeTrackGroups.Count;
                             break;
                         case DARolloverBtnType.MissingFiles:
@@ -180,7 +180,7 @@ namespace DupeAway.Main_Controls.Home_Control
                         // The same per-group subtraction is applied across all playlists. For
                         // example, one playlist with groups of 2 and 4 entries gives 6 - 2 = 4.
                         case DARolloverBtnType.PlaylistDupes:
-                            // Need to substract the group count to get the accurate number of dupes!
+                            // Need to subtract the group count to get the accurate number of dupes!
                             res = DADatabaseManager.UserPlaylists.Sum((pl) => pl.DupeGroups.Sum((kvp) => kvp.Value.Count)) -
                                       DADatabaseManager.UserPlaylists.Sum((pl) => pl.DupeGroups.Count);
                             break;

@@ -35,7 +35,7 @@ namespace DupeAway.Main_Controls.Shared_Sub_Controls
         {
             this.InitializeComponent();
 
-            //initilize RoutedCommands
+            //initialize RoutedCommands
             cmd_MarkForDeletion.InputGestures.Add(new KeyGesture(Key.D, ModifierKeys.Control));
             cmd_MarkForImport.InputGestures.Add(new KeyGesture(Key.I, ModifierKeys.Control));
             cmd_MarkForKeeping.InputGestures.Add(new KeyGesture(Key.K, ModifierKeys.Control));
@@ -310,7 +310,7 @@ namespace DupeAway.Main_Controls.Shared_Sub_Controls
 
             UpdateBusyStatus("Done!");
 
-            //show a little finsihed dialog if not canceled
+            //show a little finished dialog if not canceled
             if (false == b_cancelPressed)
                 ShowTransferCompleteDialog(totalDeletedTracksCount, totalImportedTracksCount);
 
