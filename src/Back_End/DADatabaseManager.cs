@@ -280,9 +280,9 @@ namespace DupeAway.Back_End
             // "Tracks" maps ID strings to per-track dictionaries.
             var trackList =  (Dictionary<string, object>)iTunesMusicLibrary["Tracks"];
             
-            foreach(var de in trackList.Values)
+            foreach(var rawTrack in trackList.Values)
             {
-                var item = new DATrackItem((Dictionary<string, object>)de);
+                var item = new DATrackItem((Dictionary<string, object>)rawTrack);
                 if(referenceDict.ContainsKey(item.trackID))
                 {
                     item.playlistReferenceCount = referenceDict[item.trackID];
@@ -522,11 +522,11 @@ namespace DupeAway.Back_End
                         _missingTracks
                             .Where(atk => atk.trackID == Convert.ToInt32(trackID))
                             .ToList()
-                            .ForEach(items =>{
+                            .ForEach(ti =>{
                                         
-                                        if(items.ActionStatus == DATrackItem.DA_ActionStatus.willDelete || items.ActionStatus == DATrackItem.DA_ActionStatus.keep)
+                                        if(ti.ActionStatus == DATrackItem.DA_ActionStatus.willDelete || ti.ActionStatus == DATrackItem.DA_ActionStatus.keep)
                                         {
-                                            items.ActionStatus = (items.ActionStatus == DATrackItem.DA_ActionStatus.keep)? DATrackItem.DA_ActionStatus.willDelete: DATrackItem.DA_ActionStatus.keep;
+                                            ti.ActionStatus = (ti.ActionStatus == DATrackItem.DA_ActionStatus.keep)? DATrackItem.DA_ActionStatus.willDelete: DATrackItem.DA_ActionStatus.keep;
                                         }
 
                             });
@@ -563,15 +563,15 @@ namespace DupeAway.Back_End
                 case DARolloverHomeBtnControl.DARolloverBtnType.PlaylistDupes:
                     // Only the playlist currently selected in the grid is processed; with no
                     // selection nothing is removed.
-                    var itmList = (DAMainWindow.SharedInstance.UC_PlaylistDupes.dg_playlistsGrid.SelectedItem as DAPlaylistItem);
-                    if(itmList!=null){
-                        itmList.TrackItemList
+                    var playlist = (DAMainWindow.SharedInstance.UC_PlaylistDupes.dg_playlistsGrid.SelectedItem as DAPlaylistItem);
+                    if(playlist!=null){
+                        playlist.TrackItemList
                             .Where(mf=> mf.ActionStatus== DATrackItem.DA_ActionStatus.willDelete)
                              .ToList()
-                            .ForEach((items) =>  {
+                            .ForEach((ti) =>  {
                                   // Removes the entry from this playlist by title, not the track
                                   // from the library.
-                                  DAITunesUtilities.DeleteTrackInPlaylist(items, itmList.PlaylistTitle);
+                                  DAITunesUtilities.DeleteTrackInPlaylist(ti, playlist.PlaylistTitle);
                               });
                     }
                     break;
@@ -579,24 +579,24 @@ namespace DupeAway.Back_End
                 case DARolloverHomeBtnControl.DARolloverBtnType.MissingFiles:
                     _missingTracks.Where(mf=> mf.ActionStatus== DATrackItem.DA_ActionStatus.willDelete)
                         .ToList()
-                        .ForEach(items =>{
-                                DAITunesUtilities.DeleteTracksWithTrackIDFromITunesLibrary(items.trackID);
+                        .ForEach(ti =>{
+                                DAITunesUtilities.DeleteTracksWithTrackIDFromITunesLibrary(ti.trackID);
                               });
                               
                     break;
                 
                 // Deletions run before imports, and each pass filters by status on its own.
                 case DARolloverHomeBtnControl.DARolloverBtnType.AbandonedTracks:
-                    AbandonedTracks.Where(kvp => kvp.ActionStatus == DATrackItem.DA_ActionStatus.willDelete)
+                    AbandonedTracks.Where(ti => ti.ActionStatus == DATrackItem.DA_ActionStatus.willDelete)
                                     .ToList()
-                                    .ForEach(DeleteTrack =>
-                                        DeleteTrack.DeleteAbandonedTrackFromLocation()
+                                    .ForEach(ti =>
+                                        ti.DeleteAbandonedTrackFromLocation()
                                     );
                                     
-                    AbandonedTracks.Where(kvp => kvp.ActionStatus == DATrackItem.DA_ActionStatus.willImport)
+                    AbandonedTracks.Where(ti => ti.ActionStatus == DATrackItem.DA_ActionStatus.willImport)
                                     .ToList()
-                                    .ForEach(ImprtTrack =>
-                                        ImprtTrack.ImportAbandonedTrackToItunes()
+                                    .ForEach(ti =>
+                                        ti.ImportAbandonedTrackToItunes()
                                     );
                                     
                     break;

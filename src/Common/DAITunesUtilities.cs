@@ -195,9 +195,9 @@ namespace DupeAway.Common
             // track are alike, so one marked entry removes one of them.
             var tracksToDelete = (from track in itunesPlaylistTracks.OfType<IITTrack>() where track.TrackDatabaseID == ti.trackID select track).Take(1);
 
-            foreach (var tract in tracksToDelete)
+            foreach (var t in tracksToDelete)
             {
-                tract.Delete();
+                t.Delete();
             }
         }
 

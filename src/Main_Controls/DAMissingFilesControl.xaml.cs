@@ -63,15 +63,15 @@ namespace DupeAway.Main_Controls
         {
             // Deleted tracks are collected first and removed in a second loop, because removing
             // from a collection inside its own foreach breaks the enumerator.
-            List<DATrackItem> subtoTracks = new List<DATrackItem>();
+            List<DATrackItem> deletedTracks = new List<DATrackItem>();
             foreach (DATrackItem ti in DADatabaseManager.MissingTracks)
             {
                 if (ti.ActionStatus == DATrackItem.DA_ActionStatus.deleted)
                 {
-                    subtoTracks.Add(ti);
+                    deletedTracks.Add(ti);
                 }
             }
-            foreach (DATrackItem ti in subtoTracks)
+            foreach (DATrackItem ti in deletedTracks)
             {
                 DADatabaseManager.MissingTracks.Remove(ti);
             }

@@ -99,7 +99,7 @@ namespace DupeAway.Main_Controls
 
         void DAMainControlInterface.UpdateContent()
         {
-            List<DATrackItem> subtoTracks = new List<DATrackItem>();
+            List<DATrackItem> deletedTracks = new List<DATrackItem>();
             // Only the selected playlist is pruned here.
             DAPlaylistItem pli = this.dg_playlistsGrid.SelectedItem as DAPlaylistItem;
 
@@ -107,10 +107,10 @@ namespace DupeAway.Main_Controls
             {
                 if (ti.ActionStatus == DATrackItem.DA_ActionStatus.deleted)
                 {
-                    subtoTracks.Add(ti);
+                    deletedTracks.Add(ti);
                 }
             }
-            foreach (DATrackItem ti in subtoTracks)
+            foreach (DATrackItem ti in deletedTracks)
             {
                 pli.TrackItemList.Remove(ti);
             }

@@ -114,7 +114,7 @@ namespace DupeAway.Main_Controls.Home_Control
                 if (this._cachedRolloverSubtext2 == null){
                     int count = this.GetDupeCount();
                     int playlistCount = 0;
-                    long mbs = 0;
+                    long totalBytes = 0;
                     string res = null;
                     switch (this._rolloverBtnType)
                     {
@@ -122,15 +122,15 @@ namespace DupeAway.Main_Controls.Home_Control
                             // Size is widened to long before summing so a large library does not
                             // overflow an int. The total is then cast to ulong for the readable
                             // string.
-                            mbs = DADatabaseManager.AbandonedTracks.Sum((ti) => (long)ti.Size);
-                            res = String.Format("{0} Abandoned Track{1} detected \n ({2})", count, (count == 1 ? "" : "s"), DAUtilities.ConvertByteSizeToReadableString((ulong)mbs));
+                            totalBytes = DADatabaseManager.AbandonedTracks.Sum((ti) => (long)ti.Size);
+                            res = String.Format("{0} Abandoned Track{1} detected \n ({2})", count, (count == 1 ? "" : "s"), DAUtilities.ConvertByteSizeToReadableString((ulong)totalBytes));
                             break;
                         case DARolloverBtnType.DupeTracks:
                             // Only tracks auto-marked for deletion count toward the size, so the
                             // figure is the space those removals would free, not the size of every
                             // copy.
-                            mbs = DADatabaseManager.DupeTrackGroups.Sum((kvp) => kvp.Value.Sum((ti) => ti.IsAutoMarkedForDeletion ? (long)ti.Size : 0));
-                            res = String.Format("{0} Dupe File{1} detected \n ({2})", count, (count == 1 ? "" : "s"), DAUtilities.ConvertByteSizeToReadableString((ulong)mbs));
+                            totalBytes = DADatabaseManager.DupeTrackGroups.Sum((kvp) => kvp.Value.Sum((ti) => ti.IsAutoMarkedForDeletion ? (long)ti.Size : 0));
+                            res = String.Format("{0} Dupe File{1} detected \n ({2})", count, (count == 1 ? "" : "s"), DAUtilities.ConvertByteSizeToReadableString((ulong)totalBytes));
                             break;
                         case DARolloverBtnType.MissingFiles:
                             res = String.Format("{0} Invalid File track{1} found in iTunes", count, (count == 1 ? "" : "s"));
@@ -235,7 +235,7 @@ namespace DupeAway.Main_Controls.Home_Control
         private static string imagePathWithBtnTypeAndState(DARolloverBtnType btnType, DARolloverButtonState btnState)
         {
             string res = null;
-            string colorNoteFileNamePortion = null;
+            string colorFileNamePortion = null;
             string btnTypeFileNamePortion = null;
 
 
@@ -264,17 +264,17 @@ namespace DupeAway.Main_Controls.Home_Control
                 // example, DupeTracks with NoDupes gives "/Dupe
                 // Away;component/images/dupeFilesBtn-Gray.png".
                 case DARolloverButtonState.Loading:
-                    colorNoteFileNamePortion = "Blue";
+                    colorFileNamePortion = "Blue";
                     break;
                 case DARolloverButtonState.HasDupes:
-                    colorNoteFileNamePortion = "Blue";
+                    colorFileNamePortion = "Blue";
 
                     break;
                 case DARolloverButtonState.NoDupes:
-                    colorNoteFileNamePortion = "Gray";
+                    colorFileNamePortion = "Gray";
                     break;
             }
-            res = String.Format(@"/Dupe Away;component/images/{0}-{1}.png", btnTypeFileNamePortion, colorNoteFileNamePortion);
+            res = String.Format(@"/Dupe Away;component/images/{0}-{1}.png", btnTypeFileNamePortion, colorFileNamePortion);
 
             return res;
 

@@ -134,17 +134,17 @@ namespace DupeAway.Main_Controls.Shared_Sub_Controls
                     if (DAMainWindow.SharedInstance.UC_PlaylistDupes.dg_playlistsGrid.SelectedItem != null)
                     {
                         DAPlaylistItem playlist = DAMainWindow.SharedInstance.UC_PlaylistDupes.dg_playlistsGrid.SelectedItem as DAPlaylistItem;
-                        deleteTrackCount = playlist.TrackItemList.Where((kvp) => kvp.WillDelete).Count();
+                        deleteTrackCount = playlist.TrackItemList.Where((dt) => dt.WillDelete).Count();
                     }
                     break;
                 case DARolloverHomeBtnControl.DARolloverBtnType.MissingFiles:
-                    deleteTrackCount = DADatabaseManager.MissingTracks.Where((kvp) => kvp.WillDelete).Count();
+                    deleteTrackCount = DADatabaseManager.MissingTracks.Where((dt) => dt.WillDelete).Count();
                     break;
                 case DARolloverHomeBtnControl.DARolloverBtnType.AbandonedTracks:
-                    deleteTrackCount = DADatabaseManager.AbandonedTracks.Where((kvp) => kvp.WillDelete).Count();
+                    deleteTrackCount = DADatabaseManager.AbandonedTracks.Where((dt) => dt.WillDelete).Count();
                     // Only this view sets importTrackCount. Other views keep its previous value,
                     // which is 0 unless this control showed abandoned tracks earlier.
-                    importTrackCount = DADatabaseManager.AbandonedTracks.Where((kvp) => kvp.ActionStatus == DATrackItem.DA_ActionStatus.willImport).Count();
+                    importTrackCount = DADatabaseManager.AbandonedTracks.Where((dt) => dt.ActionStatus == DATrackItem.DA_ActionStatus.willImport).Count();
                     break;
             }
 
