@@ -99,16 +99,16 @@ namespace DupeAway.Main_Controls
             chkAlbum.IsChecked = Settings.Default.PrefAlbum;
             chkFileExt.IsChecked = Settings.Default.PrefExtension;
             chkFileSize.IsChecked = Settings.Default.ChkFileSize;
-            rbexacfz.IsChecked = Settings.Default.ChkFileSize;
-            rbverfz.IsChecked = Settings.Default.ChkFileSize;
+            rbExactSize.IsChecked = Settings.Default.ChkFileSize;
+            rbSimilarSize.IsChecked = Settings.Default.ChkFileSize;
             // These overwrite the two lines above, so exactly one size mode is checked, based on
             // prefFilterExactSize.
-            rbexacfz.IsChecked = Settings.Default.prefFilterExactSize;
-            rbverfz.IsChecked = !Settings.Default.prefFilterExactSize;
+            rbExactSize.IsChecked = Settings.Default.prefFilterExactSize;
+            rbSimilarSize.IsChecked = !Settings.Default.prefFilterExactSize;
             // The size modes can be used only while file size matching is on. chkFileSize_Click
             // keeps this in step.
-            rbexacfz.IsEnabled = chkFileSize.IsChecked.Value;
-            rbverfz.IsEnabled = chkFileSize.IsChecked.Value;
+            rbExactSize.IsEnabled = chkFileSize.IsChecked.Value;
+            rbSimilarSize.IsEnabled = chkFileSize.IsChecked.Value;
             txtxmlPath.Text = DAITunesUtilities.GetITunesMusicLibraryXMLPath();
             txtDirPath.Text = DADatabaseManager.GetAbandonedTracksPath();
 
@@ -180,8 +180,8 @@ namespace DupeAway.Main_Controls
 
         private void chkFileSize_Click(object sender, RoutedEventArgs e)
         {
-            rbexacfz.IsEnabled = chkFileSize.IsChecked.Value;
-            rbverfz.IsEnabled = chkFileSize.IsChecked.Value;
+            rbExactSize.IsEnabled = chkFileSize.IsChecked.Value;
+            rbSimilarSize.IsEnabled = chkFileSize.IsChecked.Value;
         }
 
 
@@ -193,7 +193,7 @@ namespace DupeAway.Main_Controls
             _DupeKeyTemplateString = string.Empty;
             Settings.Default.PrefExtension = chkFileExt.IsChecked.Value;
             Settings.Default.ChkFileSize = chkFileSize.IsChecked.Value;
-            Settings.Default.prefFilterExactSize = rbexacfz.IsChecked.Value;
+            Settings.Default.prefFilterExactSize = rbExactSize.IsChecked.Value;
             Settings.Default.itunesXMLFilePath = txtxmlPath.Text;
             if (Settings.Default.itunesAbandonedFilePath != txtDirPath.Text)
             {
@@ -201,10 +201,10 @@ namespace DupeAway.Main_Controls
             }
             // This cast requires ItemsSource to still be an
             // ObservableCollection<DATrackPreferences>.
-            ObservableCollection<DATrackPreferences> Pr = (ObservableCollection<DATrackPreferences>)this.listViewPreference.ItemsSource;
+            ObservableCollection<DATrackPreferences> preferences = (ObservableCollection<DATrackPreferences>)this.listViewPreference.ItemsSource;
             int i = 0;
             // Each rule's position in the list is saved as its priority index.
-            foreach (DATrackPreferences dp in Pr)
+            foreach (DATrackPreferences dp in preferences)
             {
                 // Spaces are removed before matching, so "Best Quality" matches "BestQuality". A
                 // name with no case keeps its old index but still takes up a position.
@@ -315,8 +315,8 @@ namespace DupeAway.Main_Controls
                 return;
             }
 
-            DATrackPreferences dataString = e.Data.GetData(typeof(DATrackPreferences)) as DATrackPreferences;
-            (listViewPreference.ItemsSource as ObservableCollection<DATrackPreferences>).Remove(dataString);
+            DATrackPreferences droppedPreference = e.Data.GetData(typeof(DATrackPreferences)) as DATrackPreferences;
+            (listViewPreference.ItemsSource as ObservableCollection<DATrackPreferences>).Remove(droppedPreference);
 
         }
 

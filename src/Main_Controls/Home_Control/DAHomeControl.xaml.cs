@@ -46,14 +46,14 @@ namespace DupeAway.Main_Controls.Home_Control
 
             InitializeComponent();
 
-            _rolloverHomeBtn_AbandonedTracks.Margin = this.imgdassed.Margin;
+            _rolloverHomeBtn_AbandonedTracks.Margin = this.imgAbandoned.Margin;
             _rolloverHomeBtn_DupeTracks.Margin = this.imgTune.Margin;
             _rolloverHomeBtn_PlaylistDupes.Margin = this.imgpage.Margin;
             _rolloverHomeBtn_MissingFiles.Margin = this.imgQuestion.Margin;
 
             // Each placeholder is removed once its margin has been copied, so its button takes its
             // place in the grid.
-            this.grid_mainArea.Children.Remove(this.imgdassed);
+            this.grid_mainArea.Children.Remove(this.imgAbandoned);
             this.grid_mainArea.Children.Remove(this.imgTune);
             this.grid_mainArea.Children.Remove(this.imgpage);
             this.grid_mainArea.Children.Remove(this.imgQuestion);
