@@ -309,24 +309,22 @@ namespace DupeAway.Back_End
                 }
                 else
                 {
-                    DATrackItem preferedTrack = DATrackPreferences.getPreferenceForDeleteTrack(currentKeepItem, t1);
-                    // trackToDelete holds whichever track the preference returned, and that track
-                    // becomes or stays the keeper.
-                    DATrackItem trackToDelete = preferedTrack == currentKeepItem ? currentKeepItem : t1;
+                    // The track the preference returns becomes or stays the keeper.
+                    DATrackItem trackToKeep = DATrackPreferences.getPreferenceForDeleteTrack(currentKeepItem, t1);
                     
                     // If the keeper wins, the newcomer is marked. Otherwise the newcomer takes
                     // over and the old keeper is marked, so exactly one track per group ends
                     // unmarked. Example: with A, B, C where B beats A and B beats C, A and C are
                     // marked and B is kept.
-                    if(currentKeepItem == trackToDelete)
+                    if(currentKeepItem == trackToKeep)
                     {
                         t1.IsAutoMarkedForDeletion = true;
                     }
                     else
                     {
-                        trackToDelete.IsAutoMarkedForDeletion = false;
+                        trackToKeep.IsAutoMarkedForDeletion = false;
                         currentKeepItem.IsAutoMarkedForDeletion = true;
-                        currentKeepItem = trackToDelete;
+                        currentKeepItem = trackToKeep;
                     }
                 }
             }
@@ -462,8 +460,7 @@ namespace DupeAway.Back_End
             var trackList = (Dictionary<string, object>)iTunesMusicLibrary["Tracks"];
             if(trackList.ContainsKey(trackID))
             {
-                var trackItem = (Dictionary<string, object>)trackList[trackID];
-                return trackItem;
+                return (Dictionary<string, object>)trackList[trackID];
             }
             
             return null;

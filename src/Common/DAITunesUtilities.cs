@@ -122,8 +122,7 @@ namespace DupeAway.Common
             try
             {
                 // A missing playlist or any player error gives null.
-                var playlist = ITunesApplication.LibrarySource.Playlists[playlistName];
-                return playlist;
+                return ITunesApplication.LibrarySource.Playlists[playlistName];
             }
             catch (Exception e)
             {
