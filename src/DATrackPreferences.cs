@@ -44,15 +44,15 @@ namespace DupeAway
                     List<DATrackPreferences> tempList = new List<DATrackPreferences>();
                     // OrderBy is a stable sort, so criteria with equal saved indexes keep this Add
                     // order.
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexBestQuality), Name = DATrackPreferences.BestQuality });
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexMostRecentlyAdded), Name = DATrackPreferences.MostRecentlyAdded});
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexMostRecentlyPlayed), Name = DATrackPreferences.MostRecentlyPlayed });
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexHighestPlayCount), Name = DATrackPreferences.HighestPlayCount });
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexHighestStarRating), Name = DATrackPreferences.HighestStarRating });
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexLargestFileSize), Name = DATrackPreferences.LargestFileSize });
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexLongestDuration), Name = DATrackPreferences.LongestDuration });
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexReferenceCount), Name = DATrackPreferences.ReferenceCountInPlaylists });
-                    tempList.Add(new DATrackPreferences { orderNumber = Convert.ToInt32(Properties.Settings.Default.PrefsIndexLocalVsRemote), Name = DATrackPreferences.LocalVsICloud });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexBestQuality, Name = DATrackPreferences.BestQuality });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexMostRecentlyAdded, Name = DATrackPreferences.MostRecentlyAdded});
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexMostRecentlyPlayed, Name = DATrackPreferences.MostRecentlyPlayed });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexHighestPlayCount, Name = DATrackPreferences.HighestPlayCount });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexHighestStarRating, Name = DATrackPreferences.HighestStarRating });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexLargestFileSize, Name = DATrackPreferences.LargestFileSize });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexLongestDuration, Name = DATrackPreferences.LongestDuration });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexReferenceCount, Name = DATrackPreferences.ReferenceCountInPlaylists });
+                    tempList.Add(new DATrackPreferences { orderNumber = Properties.Settings.Default.PrefsIndexLocalVsRemote, Name = DATrackPreferences.LocalVsICloud });
 
                     // sort it
                     tempList = tempList.OrderBy(a => a.orderNumber).ToList();

@@ -171,8 +171,7 @@ namespace DupeAway.Main_Controls
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
             System.Windows.Forms.DialogResult result = dialog.ShowDialog();
 
-            // The result's name is "OK" exactly when the user confirmed a folder.
-            if (result.ToString() == "OK")
+            if (result == System.Windows.Forms.DialogResult.OK)
             {
                 this.txtDirPath.Text = dialog.SelectedPath;
             }

@@ -92,7 +92,7 @@ namespace DupeAway.Main_Controls.Home_Control
             double toOpacity = willShow ? 1.0 : 0.0;
             Storyboard storyboard = new Storyboard();
             DoubleAnimation animation = new DoubleAnimation(toOpacity, TimeSpan.FromSeconds(durationInSeconds));
-            Storyboard.SetTargetName(animation, uiGrid.Name.ToString());
+            Storyboard.SetTargetName(animation, uiGrid.Name);
             Storyboard.SetTargetProperty(animation, new PropertyPath(UIElement.OpacityProperty));
             storyboard.Children.Add(animation);
             storyboard.Begin(this);
@@ -109,7 +109,7 @@ namespace DupeAway.Main_Controls.Home_Control
             double toOpacity = willShow ? 1.0 : 0.0;
             Storyboard storyboard = new Storyboard();
             DoubleAnimation animation = new DoubleAnimation(toOpacity, TimeSpan.FromSeconds(durationInSeconds));
-            Storyboard.SetTargetName(animation, uiImage.Name.ToString());
+            Storyboard.SetTargetName(animation, uiImage.Name);
             Storyboard.SetTargetProperty(animation, new PropertyPath(UIElement.OpacityProperty));
             storyboard.Children.Add(animation);
             storyboard.Begin(this);
@@ -126,7 +126,7 @@ namespace DupeAway.Main_Controls.Home_Control
             double toOpacity = willShow ? 1.0 : 0.0;
             Storyboard storyboard = new Storyboard();
             DoubleAnimation animation = new DoubleAnimation(toOpacity, TimeSpan.FromSeconds(durationInSeconds));
-            Storyboard.SetTargetName(animation, uiTextBlock.Name.ToString());
+            Storyboard.SetTargetName(animation, uiTextBlock.Name);
             Storyboard.SetTargetProperty(animation, new PropertyPath(UIElement.OpacityProperty));
             storyboard.Children.Add(animation);
             storyboard.Begin(this);

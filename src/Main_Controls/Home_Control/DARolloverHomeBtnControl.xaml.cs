@@ -290,7 +290,7 @@ namespace DupeAway.Main_Controls.Home_Control
             if (DADatabaseManager.LoadingState == DADatabaseManager.DADatabaseLoadingState.Loaded)
             {
                 DropShadowEffect tmpShadowEffectForImage = new DropShadowEffect();
-                tmpShadowEffectForImage.Color = Color.FromRgb(0, 0, 0);
+                tmpShadowEffectForImage.Color = Colors.Black;
                 // 270 degrees places the shadow directly below the icon, 2 pixels down at half
                 // opacity.
                 tmpShadowEffectForImage.Direction = 270;

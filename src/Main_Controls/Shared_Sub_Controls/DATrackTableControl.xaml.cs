@@ -583,8 +583,7 @@ namespace DupeAway.Main_Controls.Shared_Sub_Controls
             if (willShow == _progressBarIsVisible)
                 return;
 
-            // 85 when shown, 60 when hidden.
-            double newHeight = willShow ? 65 + 20 : 60 + 0;
+            double newHeight = willShow ? 85 : 60;
 
             _progressBarIsVisible = willShow;
 
